@@ -26,8 +26,6 @@ void sqlite3async_run(void) {
 }
 
 int sqlite3async_control(int op, int mode) {
-    if (op != SQLITEASYNC_HALT)
-        return SQLITE_MISUSE;
     pthread_mutex_lock(&lock);
     halt = mode;
     pthread_cond_signal(&wake);

@@ -11,7 +11,7 @@ namespace System.Data.SQLite.Vfs.Async {
 
         public static void Initialize(bool isDefault) {
             try {
-                initilization_lock.AcquireWriterLock(-1);
+                initilization_lock.AcquireWriterLock(Timeout.Infinite);
 
                 if (!isDefault) {
                     throw new NotSupportedException("isDefault=false - This needs support adding to system.data.sqlite to work");
@@ -44,7 +44,7 @@ namespace System.Data.SQLite.Vfs.Async {
 
         public static void Flush() {
             try {
-                initilization_lock.AcquireReaderLock(-1);
+                initilization_lock.AcquireReaderLock(Timeout.Infinite);
 
                 if (!initialized)
                     return;
@@ -60,7 +60,7 @@ namespace System.Data.SQLite.Vfs.Async {
 
         public static void Shutdown() {
             try {
-                initilization_lock.AcquireWriterLock(-1);
+                initilization_lock.AcquireWriterLock(Timeout.Infinite);
 
                 if (!initialized)
                     return;
